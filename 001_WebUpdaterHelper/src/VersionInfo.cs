@@ -1,0 +1,10 @@
+namespace WebUpdaterHelper
+{
+	public class VersionInfo
+	{
+		public string getLicenseConfiguratorReleasePath(string version)
+		{
+			return "LicenseConfigurator\\" + version + "\\release\\x64";
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using GarrolorUpdater.Models;
+
+namespace Updater.WPF.Views.OtherVersionsWindow.Design
+{
+	public class DesignOtherVersionsWindowViewModel : OtherVersionsWindowViewModel
+	{
+		public DesignOtherVersionsWindowViewModel()
+		{
+		}
+	}
+}
