@@ -1,12 +1,12 @@
 using Cannoli.UniversalSettings;
-using JalneLia.DAL;
-using JalneLia.DAL.Helpers;
-using JalneLia.DAL.Interfaces;
-using JalneLia.DAL.LightDb;
-using JalneLia.DAL.Services;
-using JalneLia.Models;
-using JalneLia.Models.Enums;
-using JalneLia.Models.Interfaces;
+using GarrolorUpdater.DAL;
+using GarrolorUpdater.DAL.Helpers;
+using GarrolorUpdater.DAL.Interfaces;
+using GarrolorUpdater.DAL.LightDb;
+using GarrolorUpdater.DAL.Services;
+using GarrolorUpdater.Models;
+using GarrolorUpdater.Models.Enums;
+using GarrolorUpdater.Models.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,6 +20,7 @@ using Updater.WPF.Utilities;
 using Updater.WPF.ViewModels;
 using NLog;
 using WebSocket4Net;
+using Models = GarrolorUpdater.Models;
 
 namespace Updater.WPF.Services
 {

@@ -15,6 +15,7 @@ using GarrolorUpdater.Socket;
 using Newtonsoft.Json;
 using NLog;
 using WebSocket4Net;
+using Models = GarrolorUpdater.Models;
 using Updater.WPF.Properties;
 
 namespace Updater.WPF.Services

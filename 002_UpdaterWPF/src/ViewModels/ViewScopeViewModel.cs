@@ -1,4 +1,4 @@
-using HexagonUpdater.Models.Enums;
+using GarrolorUpdater.Models.Enums;
 
 namespace Updater.WPF.ViewModels {
   /// <summary>

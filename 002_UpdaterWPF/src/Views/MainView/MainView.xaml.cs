@@ -12,6 +12,7 @@ using SystemParameters = System.Windows.SystemParameters;
 
 using NLog;
 using Updater.WPF.Mediator;
+using EnumMessages = Updater.WPF.Mediator.EnumMessages;
 using Updater.WPF.Services;
 using System.ComponentModel;
 using Updater.WPF.Views.NewsView;

@@ -385,7 +385,7 @@ namespace Updater.WPF.Views.MainView
                 package.DownloadInfo = i_Package as DownloadInfo;
                 i_Package = package;
             }
-            var window = new ProductEditWindow()
+            var window = new ProductEditWindow.ProductEditWindow()
             {
                 Owner = WindowService.GetMainWindow()
             };

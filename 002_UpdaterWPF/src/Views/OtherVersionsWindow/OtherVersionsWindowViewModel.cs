@@ -2,7 +2,7 @@ using System.Linq;
 using Cannoli.v5_0.Commands;
 using Cannoli.v5_0.Interfaces.Commands;
 using GarrolorUpdater.Models;
-using Models;
+using Models = GarrolorUpdater.Models;
 using Updater.WPF.Core;
 using Updater.WPF.Services;
 using Updater.WPF.Views.MainView;

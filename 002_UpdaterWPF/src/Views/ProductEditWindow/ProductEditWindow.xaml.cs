@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Cannoli.Base;
+using Cannoli.v5_0.Base.Views;
 using Cannoli.UniversalSettings;
 
 namespace Updater.WPF.Views.ProductEditWindow

@@ -12,7 +12,7 @@ using Cannoli.Services.MessageBox.Types;
 using GarrolorUpdater.DAL;
 using GarrolorUpdater.DAL.Services;
 using GarrolorUpdater.Models;
-using Models;
+using Models = GarrolorUpdater.Models;
 using NLog;
 using Updater.WPF.Core;
 using Updater.WPF.Services;
