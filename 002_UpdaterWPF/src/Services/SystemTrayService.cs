@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Resources;
 using Cannoli.UniversalSettings;
-using Microsoft.Practices.Unity;
 using NLog;
 using Updater.WPF.Mediator;
 using Updater.WPF.Mediator.EnumMessages;

@@ -4,7 +4,6 @@ using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
 using GarrolorUpdater.Models;
-using GarrolorUpdater.Models.Helpers;
 using GarrolorUpdater.Models.Interfaces;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.DataContracts;

@@ -5,7 +5,6 @@ using Cannoli.UniversalSettings;
 using Cannoli.v5_0.Commands;
 using GarrolorUpdater.DAL.Helpers;
 using GarrolorUpdater.Models;
-using GarrolorUpdater.Models.Analytics;
 using GarrolorUpdater.Models.Interfaces;
 using NLog;
 using Updater.WPF.Core;
@@ -20,7 +19,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using Cannoli.Services;
-using GarrolorUpdater.Models.Telemetry;
 
 namespace Updater.WPF.Views.MainView
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GarrolorUpdater.Models;
-using GarrolorUpdater.Models.Analytics;
 using Updater.WPF.Services;
 
 namespace Updater.WPF.Views.KeysView.Design
