@@ -17,6 +17,14 @@ namespace Updater.WPF.Services
             }
         }
 
+        /// <summary>
+        /// Runs the function on the UI thread and returns its result.
+        /// </summary>
+        public static T RunOnUi<T>(Func<T> i_Function)
+        {
+            return Application.Current.Dispatcher.Invoke(i_Function);
+        }
+
         public static Window GetMainWindow()
         {
             return Application.Current.MainWindow;

@@ -40,6 +40,15 @@ namespace Updater.WPF.Utilities {
         return _client;
       }
     }
+
+    /// <summary>
+    /// Builds the client afresh, so that it reports under the key stored in the settings now.
+    /// </summary>
+    public static void Initialize() {
+      lock (LockObject) {
+        _client = new AnalyticTelemetryClient();
+      }
+    }
   }
 
   /// <summary>

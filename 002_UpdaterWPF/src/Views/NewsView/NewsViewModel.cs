@@ -152,7 +152,7 @@ namespace Updater.WPF.Views.NewsView
 			}
 		}
 
-		public override void Load() { }
-		public override void UnLoad() { }
+		public override void Load() { StartTimer(); }
+		public override void UnLoad() { StopTimer(); }
 	}
 }
