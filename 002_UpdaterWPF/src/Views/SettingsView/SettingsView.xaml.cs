@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using Cannoli.v5_0.Base.Views;
 using Cannoli.Services.Services;
 using Cannoli.ThemeChanger;

@@ -1,0 +1,15 @@
+// Stand-in for Cannoli's command interfaces (the Cannoli UI framework, which no registry serves).
+using System.Windows.Input;
+
+namespace Cannoli.v5_0.Interfaces.Commands
+{
+    public interface IRelayCommand : ICommand
+    {
+        void RaiseCanExecuteChanged();
+    }
+
+    public interface IRelayCommand<T> : ICommand
+    {
+        void RaiseCanExecuteChanged();
+    }
+}
