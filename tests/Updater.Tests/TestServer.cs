@@ -1,0 +1,89 @@
+// Shared test helper: a local HTTP server for the tests' server files, and a fresh app-data folder.
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}
+
+namespace Updater.Tests
+{
+    /// <summary>
+    /// Serves the files under Root at http://127.0.0.1:8765/ (404 when missing) while started.
+    /// </summary>
+    public static class TestServer
+    {
+        public static readonly string Root = NewFolder();
+        private static HttpListener _listener;
+
+        /// <summary>
+        /// Points local application data (XDG_DATA_HOME under Mono) at a fresh folder before any test runs.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
+        }
+
+        public static void Start()
+        {
+            if (_listener == null)
+            {
+                _listener = new HttpListener();
+                _listener.Prefixes.Add("http://127.0.0.1:8765/");
+                _listener.Start();
+                _ = Serve(_listener);
+            }
+        }
+
+        public static void Stop()
+        {
+            _listener?.Close();
+            _listener = null;
+        }
+
+        private static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        }
+
+        private static async Task Serve(HttpListener i_Listener)
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext context = await i_Listener.GetContextAsync();
+                    string file = Path.Combine(Root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
+                    context.Response.KeepAlive = false;
+                    if (File.Exists(file))
+                    {
+                        byte[] data = File.ReadAllBytes(file);
+                        context.Response.ContentLength64 = data.Length;
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+
+                    context.Response.Close();
+                }
+            }
+            catch (Exception) when (!i_Listener.IsListening)
+            {
+                // Stop closed the listener.
+            }
+        }
+    }
+}
