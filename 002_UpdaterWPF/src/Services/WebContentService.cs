@@ -155,7 +155,7 @@ namespace Updater.WPF.Services
             if (!Uri.TryCreate(i_Url, UriKind.Absolute, out Uri _))
             {
                 Uri hostUri = new Uri(i_HostUrl);
-                return (hostUri.Scheme + "://" + hostUri.Host + "/" + i_Url);
+                return (hostUri.Scheme + "://" + hostUri.Authority + "/" + i_Url);
             }
 
             return i_Url;

@@ -61,12 +61,12 @@ namespace GarrolorUpdater.DAL
                 database.Insert(new GlobalProperties { Properties = catalog.GlobalProperties ?? new Dictionary<string, string>() });
                 foreach (var product in catalog.Products)
                 {
-                    var productNode = new Node { Name = product.Name, Source = $"{url}#{product.Name}", MetaData = new Data { Properties = ToPropertyValues(product.CatalogProperties, $"{url}#{product.Name}") } };
+                    var productNode = new Node { Name = product.Name, Source = EditSource(url, product.Name), MetaData = new Data { Properties = ToPropertyValues(product.CatalogProperties, EditSource(url, product.Name)) } };
                     database.Insert(product);
                     database.Insert(productNode);
                     foreach (var package in product.Packages)
                     {
-                        var source = $"{url}#{package.Identity}";
+                        var source = EditSource(url, package.Identity);
                         package.DbNode = new Node
                         {
                             Name = package.Identity,
@@ -105,6 +105,11 @@ namespace GarrolorUpdater.DAL
             foreach (var package in i_Product.Packages.Where(i_X => !i_X.State.IsBusy()))
                 Evaluate(package);
         }
+
+        /// <summary>
+        /// The node's properties file on the server's edit share: \\&lt;host&gt;\Packages\&lt;name&gt;\Package.xml.
+        /// </summary>
+        private static string EditSource(Uri i_Catalog, string i_Name) => $@"\\{i_Catalog.Host}\Packages\{i_Name.UnixToWin()}\Package.xml";
 
         private static Dictionary<string, PropertyValue> ToPropertyValues(Dictionary<string, string> i_Properties, string i_Source) =>
             (i_Properties ?? new Dictionary<string, string>()).ToDictionary(i_X => i_X.Key, i_X => new PropertyValue { Value = i_X.Value, IsEditable = true, Type = typeof(string), Source = i_Source });

@@ -36,9 +36,9 @@ namespace GarrolorUpdater.Models
         public string LocalUninstallCommand { get; set; }
         public bool IsaBaseLine { get; set; }
         /// <summary>
-        /// Name of this download's entry under its package in the catalog: its version.
+        /// This download's properties file, beside its package's on the edit share.
         /// </summary>
-        public string DownloadInfoFilename => RemoteVersion;
+        public string DownloadInfoFilename => $"{RemoteVersion}.xml";
         public long DownloadBytesReceived { get => _downloadBytesReceived; set => Set(ref _downloadBytesReceived, value); }
         public long DownloadTotalBytesToReceive { get => _downloadTotalBytesToReceive; set => Set(ref _downloadTotalBytesToReceive, value); }
         /// <summary>

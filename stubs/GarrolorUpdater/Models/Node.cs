@@ -15,7 +15,7 @@ namespace GarrolorUpdater.Models
         internal Guid Guid { get; set; }
         internal Node Parent { get; set; }
         /// <summary>
-        /// Where the catalog defines the node: "&lt;catalog url&gt;#&lt;product name or package identity&gt;".
+        /// The node's properties file on the edit share; its downloads' files sit beside it.
         /// </summary>
         internal string Source { get; set; }
 
@@ -39,7 +39,7 @@ namespace GarrolorUpdater.Models
             var locations = Parent?.GetPropertyLocations(null) ?? new List<string>();
             locations.Add(Source);
             if (i_DownloadInfo != null)
-                locations.Add($"{Source}/{i_DownloadInfo.DownloadInfoFilename}");
+                locations.Add(Source.Substring(0, Source.LastIndexOf('\\') + 1) + i_DownloadInfo.DownloadInfoFilename);
             return locations;
         }
 
