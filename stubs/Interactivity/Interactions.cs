@@ -38,8 +38,8 @@ namespace Microsoft.Expression.Interactivity.Core
     }
 
     /// <summary>
-    /// Goes to TrueState while Binding equals Value, else to FalseState; checked when attached and
-    /// whenever a property changes.
+    /// Goes to TrueState while Binding equals Value, else to FalseState; checked once the element is
+    /// loaded (its states' targets exist then) and whenever a property changes after that.
     /// </summary>
     public class DataStateBehavior : Behavior<FrameworkElement>
     {
@@ -59,11 +59,23 @@ namespace Microsoft.Expression.Interactivity.Core
         private static DependencyProperty Register(string i_Name, System.Type i_Type) =>
             DependencyProperty.Register(i_Name, i_Type, typeof(DataStateBehavior), new PropertyMetadata((i_D, i_E) => ((DataStateBehavior)i_D).UpdateState()));
 
-        protected override void OnAttached() => UpdateState();
+        protected override void OnAttached()
+        {
+            if (AssociatedObject.IsLoaded)
+                UpdateState();
+            else
+                AssociatedObject.Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object i_Sender, RoutedEventArgs i_Args)
+        {
+            AssociatedObject.Loaded -= OnLoaded;
+            UpdateState();
+        }
 
         private void UpdateState()
         {
-            if (AssociatedObject == null)
+            if (AssociatedObject == null || !AssociatedObject.IsLoaded)
                 return;
 
             var binding = Binding;
