@@ -152,7 +152,7 @@ namespace Updater.WPF.Services
 
         private string RootRelativeUrl(string i_Url, string i_HostUrl)
         {
-            if (!Uri.TryCreate(i_Url, UriKind.Absolute, out Uri _))
+            if (i_Url != null && !Uri.TryCreate(i_Url, UriKind.Absolute, out Uri _))
             {
                 Uri hostUri = new Uri(i_HostUrl);
                 return (hostUri.Scheme + "://" + hostUri.Authority + "/" + i_Url);

@@ -1,0 +1,136 @@
+// Tests of the view models that run without WPF: product edit, access keys, and the main view's search and tab.
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
+using Cannoli.v5_0.Base.ViewModels.Simple;
+using GarrolorUpdater.DAL;
+using GarrolorUpdater.DAL.LightDb;
+using GarrolorUpdater.DAL.Services;
+using GarrolorUpdater.Models;
+using Updater.WPF.Services;
+using Updater.WPF.Views.KeysView;
+using Updater.WPF.Views.MainView;
+using Updater.WPF.Views.ProductEditWindow;
+using Xunit;
+
+namespace Updater.Tests
+{
+    public class ViewModelTests
+    {
+        public ViewModelTests()
+        {
+            TestServer.Start();
+        }
+
+        /// <summary>
+        /// Puts a catalog of product Editor with package Editor/x64 (download 1.1.0.0) on the server and loads it as Refresh does.
+        /// </summary>
+        internal static async Task<(UpdaterDal, AppPackageCatalog)> LoadCatalog()
+        {
+            File.WriteAllText(Path.Combine(TestServer.Root, "Catalog_Release.json"), @"{ ""Products"": [ { ""Name"": ""Editor"", ""Properties"": { ""Vendor"": ""Example"" },
+                ""Packages"": [ { ""Identity"": ""Editor/x64"", ""DisplayName"": ""Editor"", ""Platform"": ""x64"", ""IdentifyingFile"": ""{LocalAppData}/Editor/Editor.txt"",
+                ""Properties"": { ""Channel"": ""beta"" }, ""Downloads"": [ { ""Version"": ""1.1.0.0"", ""DisplayName"": ""Editor 1.1"", ""RemoteReleaseNotes"": ""Faster."",
+                ""LocalRunCommand"": ""editor"", ""LocalUninstallCommand"": ""rm editor"" } ] } ] } ] }");
+            var dal = new UpdaterDal(new LightDbCatalogManager(), new WebConfiguration());
+            var catalog = await dal.InitializeAppPackageCatalog<LiteDbDataAccessLayer>(AccessKeyLocker.AccessKey);
+            return (dal, catalog);
+        }
+
+        /// <summary>
+        /// UpdateServiceViewModel's constructor touches WPF, so it is left out and only the base constructor runs.
+        /// </summary>
+        internal static UpdateServiceViewModel NewUpdateService()
+        {
+            var service = (UpdateServiceViewModel)FormatterServices.GetUninitializedObject(typeof(UpdateServiceViewModel));
+            typeof(SimpleViewModelBase).GetConstructor(Type.EmptyTypes).Invoke(service, null);
+            return service;
+        }
+
+        [Fact]
+        public async Task EditedPackageListsNodeAndDownloadPropertiesAndMarksChanges()
+        {
+            var package = (await LoadCatalog()).Item2.Apps.Single().Packages.Single();
+            var properties = new ProductEditWindowViewModel { Package = package }.Properties;
+
+            Assert.Equal(new[] { "Vendor", "Channel", "RemoteReleaseNotes", "DisplayName", "LocalRunCommand", "LocalUninstallCommand" }, properties.Keys);
+            Assert.Equal(new[] { "Example", "beta", "Faster.", "Editor 1.1", "editor", "rm editor" }, properties.Values.Select(i_X => i_X.Value));
+            Assert.Equal(@"\\127.0.0.1\Packages\Editor\x64\Package.xml", properties["Channel"].Source);
+            foreach (var entry in properties.Values.Skip(2))
+            {
+                Assert.StartsWith(@"\\127.0.0.1\Packages\", entry.Source);
+                Assert.EndsWith(@"\Editor\x64\1.1.0.0.xml", entry.Source);
+            }
+
+            Assert.DoesNotContain(properties.Values, i_X => i_X.IsModified);
+            properties["DisplayName"].Value = "Editor 1.1";
+            Assert.False(properties["DisplayName"].IsModified);
+            properties["DisplayName"].Value = "Editor 1.1 beta";
+            Assert.Equal(new[] { "DisplayName" }, properties.Where(i_X => i_X.Value.IsModified).Select(i_X => i_X.Key));
+        }
+
+        [Fact]
+        public void AddedKeyIsShownDecryptedAndPersistsUntilRemoved()
+        {
+            var key = CodedHelper.Encrypt("made-up key");
+            var keys = new KeysViewModel(null, new MainViewModel());
+
+            keys.AddKeyString = key;
+            keys.AddKeyCommand.Execute(key);
+            keys.AddKeyCommand.Execute(" " + key + " ");
+            Assert.Equal("made-up key", keys.Keys.Single(i_X => i_X.Key == key).Value);
+            Assert.Empty(keys.AddKeyString);
+            AccessKeyLocker.AccessKey.AccessKeys.Clear();
+            AccessKeyService.Load();
+            Assert.Equal(new[] { key }, AccessKeyLocker.AccessKey.AccessKeys);
+
+            keys.RemoveKeyCommand.Execute(key);
+            Assert.Empty(keys.Keys);
+            AccessKeyService.Load();
+            Assert.Empty(AccessKeyLocker.AccessKey.AccessKeys);
+        }
+
+        [Fact]
+        public void SearchHidesOtherProductsAndCountsOnlyTheirInstalledPendingPackages()
+        {
+            var service = NewUpdateService();
+            service.AllAppsCollections = new ObservableCollection<ProductRemote>
+            {
+                Product("Editor", Package(true, ProductStates.Pending), Package(true, ProductStates.UpToDate), Package(false, ProductStates.Pending)),
+                Product("Viewer", Package(true, ProductStates.UpdateAvailable))
+            };
+            var main = new MainViewModel(service, null, null, null, null);
+
+            main.UpdateSearch.Execute("EDIT");
+            Assert.Equal(new[] { false, true }, service.AllAppsCollections.Select(i_X => i_X.IsFiltered));
+            Assert.Equal(1, service.AvailableUpdateCount);
+            main.UpdateSearch.Execute("");
+            Assert.DoesNotContain(service.AllAppsCollections, i_X => i_X.IsFiltered);
+            Assert.Equal(2, service.AvailableUpdateCount);
+        }
+
+        [Fact]
+        public void ToggledTabIsRestoredByTheNextMainView()
+        {
+            var main = new MainViewModel(NewUpdateService(), null, null, null, null);
+            var installed = main.InstalledSelected;
+
+            main.ToggleViewCommand.Execute(null);
+            Assert.Equal(!installed, new MainViewModel(NewUpdateService(), null, null, null, null).InstalledSelected);
+            main.ToggleViewCommand.Execute(null);
+            Assert.Equal(installed, new MainViewModel(NewUpdateService(), null, null, null, null).InstalledSelected);
+        }
+
+        private static ProductRemote Product(string i_Name, params AppPackage[] i_Packages)
+        {
+            return new ProductRemote { Name = i_Name, Packages = i_Packages.ToList() };
+        }
+
+        private static AppPackage Package(bool i_Installed, ProductStates i_State)
+        {
+            return new AppPackage { IsInstalled = i_Installed, State = i_State };
+        }
+    }
+}
