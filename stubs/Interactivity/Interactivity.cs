@@ -1,6 +1,7 @@
 // Stand-in for the Blend SDK's System.Windows.Interactivity (behaviors and triggers attached to
 // elements from XAML), which no registry serves.
 using System.Collections.Specialized;
+using System.Reflection;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
@@ -119,7 +120,8 @@ namespace System.Windows.Interactivity
         {
             base.OnAttached();
             var clrEvent = Element.GetType().GetEvent(EventName) ?? throw new ArgumentException($"{Element.GetType().Name} has no event {EventName}");
-            _handler = Delegate.CreateDelegate(clrEvent.EventHandlerType, this, nameof(OnEvent));
+            // The MethodInfo overload binds OnEvent to handlers of derived event arguments too.
+            _handler = Delegate.CreateDelegate(clrEvent.EventHandlerType, this, typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance));
             clrEvent.AddEventHandler(Element, _handler);
         }
 
