@@ -81,8 +81,9 @@ namespace Updater.WPF.Services
 
         private async void OnHeartbeatRefresh(object i_State)
         {
-            _webSocketService.CheckHealth();
-            await Refresh();
+            // The timer ticks on the thread pool, but CheckHealth adds and removes Application.Exit
+            // handlers, which WPF allows only on the application's thread.
+            await WindowService.RunOnUi(() => { _webSocketService.CheckHealth(); return Refresh(); });
         }
 
         private async void OnSocketRefreshCatalog(string i_Message)
