@@ -26,14 +26,19 @@ namespace Updater.Tests
         }
 
         /// <summary>
-        /// Puts a catalog of product Editor with package Editor/x64 (download 1.1.0.0) on the server and loads it as Refresh does.
+        /// Puts a catalog of product Editor with package Editor/x64 (download 1.1.0.0) and their edit-share files on the
+        /// server and loads it as Refresh does.
         /// </summary>
         internal static async Task<(UpdaterDal, AppPackageCatalog)> LoadCatalog()
         {
-            File.WriteAllText(Path.Combine(TestServer.Root, "Catalog_Release.json"), @"{ ""Products"": [ { ""Name"": ""Editor"", ""Properties"": { ""Vendor"": ""Example"" },
-                ""Packages"": [ { ""Identity"": ""Editor/x64"", ""DisplayName"": ""Editor"", ""Platform"": ""x64"", ""IdentifyingFile"": ""{LocalAppData}/Editor/Editor.txt"",
-                ""Properties"": { ""Channel"": ""beta"" }, ""Downloads"": [ { ""Version"": ""1.1.0.0"", ""DisplayName"": ""Editor 1.1"", ""RemoteReleaseNotes"": ""Faster."",
-                ""LocalRunCommand"": ""editor"", ""LocalUninstallCommand"": ""rm editor"" } ] } ] } ] }");
+            File.WriteAllText(Path.Combine(TestServer.Root, "Catalog_Release.json"), @"{ ""Products"": [ { ""Name"": ""Editor"", ""Packages"": [ { ""Identity"": ""Editor/x64"",
+                ""DisplayName"": ""Editor"", ""Platform"": ""x64"", ""IdentifyingFile"": ""{LocalAppData}/Editor/Editor.txt"", ""Downloads"": [ { ""Version"": ""1.1.0.0"" } ] } ] } ] }");
+            Directory.CreateDirectory(Path.Combine(TestServer.Root, "Packages", "Editor", "x64"));
+            File.WriteAllText(Path.Combine(TestServer.Root, "Packages", "Editor", "Package.xml"), "<Package><Vendor>Example</Vendor></Package>");
+            File.WriteAllText(Path.Combine(TestServer.Root, "Packages", "Editor", "x64", "Package.xml"),
+                @"<Package><Channel>beta</Channel><Instances Type=""System.Int32"" HelpText=""Copies at once."">2</Instances></Package>");
+            File.WriteAllText(Path.Combine(TestServer.Root, "Packages", "Editor", "x64", "1.1.0.0.xml"), "<DownloadInfo><DisplayName>Editor 1.1</DisplayName>" +
+                "<RemoteReleaseNotes>Faster.</RemoteReleaseNotes><LocalRunCommand>editor</LocalRunCommand><LocalUninstallCommand>rm editor</LocalUninstallCommand></DownloadInfo>");
             var dal = new UpdaterDal(new LightDbCatalogManager(), new WebConfiguration());
             var catalog = await dal.InitializeAppPackageCatalog<LiteDbDataAccessLayer>(AccessKeyLocker.AccessKey);
             return (dal, catalog);
@@ -55,10 +60,12 @@ namespace Updater.Tests
             var package = (await LoadCatalog()).Item2.Apps.Single().Packages.Single();
             var properties = new ProductEditWindowViewModel { Package = package }.Properties;
 
-            Assert.Equal(new[] { "Vendor", "Channel", "RemoteReleaseNotes", "DisplayName", "LocalRunCommand", "LocalUninstallCommand" }, properties.Keys);
-            Assert.Equal(new[] { "Example", "beta", "Faster.", "Editor 1.1", "editor", "rm editor" }, properties.Values.Select(i_X => i_X.Value));
+            Assert.Equal(new[] { "Vendor", "Channel", "Instances", "RemoteReleaseNotes", "DisplayName", "LocalRunCommand", "LocalUninstallCommand" }, properties.Keys);
+            Assert.Equal(new[] { "Example", "beta", "2", "Faster.", "Editor 1.1", "editor", "rm editor" }, properties.Values.Select(i_X => i_X.Value));
             Assert.Equal(@"\\127.0.0.1\Packages\Editor\x64\Package.xml", properties["Channel"].Source);
-            foreach (var entry in properties.Values.Skip(2))
+            Assert.Equal((typeof(string), false), (properties["Channel"].Type, properties["Channel"].HasHelpText));
+            Assert.Equal((typeof(int), "Copies at once."), (properties["Instances"].Type, properties["Instances"].HelpText));
+            foreach (var entry in properties.Values.Skip(3))
             {
                 Assert.StartsWith(@"\\127.0.0.1\Packages\", entry.Source);
                 Assert.EndsWith(@"\Editor\x64\1.1.0.0.xml", entry.Source);

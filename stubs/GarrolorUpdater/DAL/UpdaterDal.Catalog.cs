@@ -3,17 +3,22 @@
 // Catalog format: the update server (appSettings "UpdateServer") serves Catalog_<Catalogs member>.json,
 // asked for with "?keys=<access keys, comma-separated>" when there are keys (the server decides what they unlock):
 // { "GlobalProperties": { "GlobalApplicationInsightsKey": "" },
-//   "Products": [ { "Name": "P", "Description": "...", "Properties": { "key": "value" },
+//   "Products": [ { "Name": "P", "Description": "...",
 //     "Packages": [ { "Identity": "P/x64", "DisplayName": "...", "Platform": "x64", "Icon": "<path data>",
-//       "IdentifyingFile": "{LocalAppData}/P/P.txt", "Properties": { "ApplicationInsightsKey": "" },
-//       "Downloads": [ { "Version": "1.1.0.0", "DisplayName": "...", "RemoteReleaseNotes": "text or URL",
-//         "RemoteLocation": "packages/x.cmd", "LocalFilename": "P_1.1.0.0.cmd", "IsaBaseLine": false,
-//         "LocalRunCommand": "file to open", "LocalUninstallCommand": "shell command" } ] } ] } ] }
+//       "IdentifyingFile": "{LocalAppData}/P/P.txt",
+//       "Downloads": [ { "Version": "1.1.0.0", "RemoteLocation": "packages/x.cmd", "LocalFilename": "P_1.1.0.0.cmd",
+//         "IsaBaseLine": false } ] } ] } ] }
+// The edited values come from the edit share, which the update server serves under Packages/:
+// Packages/P/Package.xml (product) and Packages/P/x64/Package.xml (package) hold properties, one child
+// element each, <Name Type=".NET type name" HelpText="..." IsEditable="false">value</Name> (an editable
+// string without attributes); Packages/P/x64/1.1.0.0.xml holds the download's DisplayName,
+// RemoteReleaseNotes (text or URL), LocalRunCommand (file to open) and LocalUninstallCommand (shell
+// command). A missing file gives no values.
 // An identity starts with its product's Name; the newest download is the package's DownloadInfo.
 //
 // ProductStates:
 //   NotInstalled    the IdentifyingFile does not exist
-//   UpToDate        the installed version is at least the DownloadInfo's (also after a successful install)
+//   UpToDate        the installed version is at least the DownloadInfo's
 //   Pending         a newer version exists and nothing of it is in the download cache
 //   UpdateNotCached a newer version exists and the cache holds an incomplete download of it (".part")
 //   UpdateAvailable a newer version exists and its installer is complete in the cache
@@ -24,9 +29,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Cannoli.UniversalSettings;
 using GarrolorUpdater.DAL.LightDb;
 using GarrolorUpdater.Models;
@@ -52,16 +60,14 @@ namespace GarrolorUpdater.DAL
             {
                 var url = new Uri(new Uri(CatalogManager.Catalog.Server), $"Catalog_{Settings.Get("Catalog", Catalogs.Release)}.json");
                 var query = i_AccessKey.AccessKeys.Any() ? "?keys=" + Uri.EscapeDataString(string.Join(",", i_AccessKey.AccessKeys)) : "";
-                string json;
-                using (var client = HttpService.CreateClient())
-                    json = await client.GetStringAsync(url + query);
-                var catalog = JsonConvert.DeserializeObject<CatalogFile>(json);
+                using var client = HttpService.CreateClient();
+                var catalog = JsonConvert.DeserializeObject<CatalogFile>(await client.GetStringAsync(url + query));
 
                 var database = new T();
                 database.Insert(new GlobalProperties { Properties = catalog.GlobalProperties ?? new Dictionary<string, string>() });
                 foreach (var product in catalog.Products)
                 {
-                    var productNode = new Node { Name = product.Name, Source = EditSource(url, product.Name), MetaData = new Data { Properties = ToPropertyValues(product.CatalogProperties, EditSource(url, product.Name)) } };
+                    var productNode = new Node { Name = product.Name, Source = EditSource(url, product.Name), MetaData = new Data { Properties = await ReadProperties(client, url, product.Name) } };
                     database.Insert(product);
                     database.Insert(productNode);
                     foreach (var package in product.Packages)
@@ -75,11 +81,20 @@ namespace GarrolorUpdater.DAL
                             Source = source,
                             MetaData = new Data
                             {
-                                Properties = ToPropertyValues(package.CatalogProperties, source),
+                                Properties = await ReadProperties(client, url, package.Identity),
                                 DownloadInfos = (package.CatalogDownloads ?? new List<DownloadInfo>()).OrderByDescending(i_X => i_X.Version).ToList()
                             }
                         };
-                        package.DbNode.MetaData.DownloadInfos.ForEach(i_X => i_X.ParentGuid = package.DbNode.Guid);
+                        foreach (var info in package.DbNode.MetaData.DownloadInfos)
+                        {
+                            var values = await ReadProperties(client, url, package.Identity, info.DownloadInfoFilename);
+                            string Value(string i_Key) => values.TryGetValue(i_Key, out var value) ? value.Value : null;
+                            info.ParentGuid = package.DbNode.Guid;
+                            info.DisplayName = Value(nameof(DownloadInfo.DisplayName));
+                            info.RemoteReleaseNotes = Value(nameof(DownloadInfo.RemoteReleaseNotes));
+                            info.LocalRunCommand = Value(nameof(DownloadInfo.LocalRunCommand));
+                            info.LocalUninstallCommand = Value(nameof(DownloadInfo.LocalUninstallCommand));
+                        }
                         package.DownloadInfo = package.DbNode.MetaData.DownloadInfos.FirstOrDefault();
                         Evaluate(package);
                         database.Insert(package);
@@ -107,12 +122,31 @@ namespace GarrolorUpdater.DAL
         }
 
         /// <summary>
-        /// The node's properties file on the server's edit share: \\&lt;host&gt;\Packages\&lt;name&gt;\Package.xml.
+        /// The node's file on the server's edit share: \\&lt;host&gt;\Packages\&lt;name&gt;\&lt;file&gt;.
         /// </summary>
-        private static string EditSource(Uri i_Catalog, string i_Name) => $@"\\{i_Catalog.Host}\Packages\{i_Name.UnixToWin()}\Package.xml";
+        private static string EditSource(Uri i_Catalog, string i_Name, string i_File = "Package.xml") => $@"\\{i_Catalog.Host}\Packages\{i_Name.UnixToWin()}\{i_File}";
 
-        private static Dictionary<string, PropertyValue> ToPropertyValues(Dictionary<string, string> i_Properties, string i_Source) =>
-            (i_Properties ?? new Dictionary<string, string>()).ToDictionary(i_X => i_X.Key, i_X => new PropertyValue { Value = i_X.Value, IsEditable = true, Type = typeof(string), Source = i_Source });
+        /// <summary>
+        /// The child elements of the node's file, served at Packages/&lt;name&gt;/&lt;file&gt;, as properties
+        /// (none when the file is missing).
+        /// </summary>
+        private static async Task<Dictionary<string, PropertyValue>> ReadProperties(HttpClient i_Client, Uri i_Catalog, string i_Name, string i_File = "Package.xml")
+        {
+            using (var response = await i_Client.GetAsync(new Uri(i_Catalog, $"Packages/{i_Name}/{i_File}")))
+            {
+                if (response.StatusCode == HttpStatusCode.NotFound)
+                    return new Dictionary<string, PropertyValue>();
+                response.EnsureSuccessStatusCode();
+                return XDocument.Parse(await response.Content.ReadAsStringAsync()).Root.Elements().ToDictionary(i_X => i_X.Name.LocalName, i_X => new PropertyValue
+                {
+                    Value = i_X.Value,
+                    IsEditable = (bool?)i_X.Attribute("IsEditable") ?? true,
+                    Type = Type.GetType((string)i_X.Attribute("Type") ?? "System.String"),
+                    HelpText = (string)i_X.Attribute("HelpText"),
+                    Source = EditSource(i_Catalog, i_Name, i_File)
+                });
+            }
+        }
 
         /// <summary>
         /// Sets IsInstalled, Version and State from the IdentifyingFile and the download cache.

@@ -55,8 +55,6 @@ namespace GarrolorUpdater.Models
         /// </summary>
         public DownloadInfo BaselineDownloadInfo => AllDownloads.FirstOrDefault(i_X => i_X.IsaBaseLine);
 
-        [JsonProperty("Properties")]
-        internal Dictionary<string, string> CatalogProperties { get; set; }
         [JsonProperty("Downloads")]
         internal List<DownloadInfo> CatalogDownloads { get; set; }
 

@@ -1,7 +1,6 @@
 // Stand-in for the updater library's product model (no registry serves it).
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 
 namespace GarrolorUpdater.Models
 {
@@ -19,8 +18,5 @@ namespace GarrolorUpdater.Models
         public IEnumerable<AppPackage> InstalledPackages => Packages.Where(i_X => i_X.IsInstalled);
         public bool IsFiltered { get => _isFiltered; set => Set(ref _isFiltered, value); }
         public bool AreOtherVersionsActive { get => _areOtherVersionsActive; set => Set(ref _areOtherVersionsActive, value); }
-
-        [JsonProperty("Properties")]
-        internal Dictionary<string, string> CatalogProperties { get; set; }
     }
 }
