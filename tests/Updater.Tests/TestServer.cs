@@ -90,7 +90,16 @@ namespace Updater.Tests
                     {
                         byte[] data = File.ReadAllBytes(file);
                         context.Response.ContentLength64 = data.Length;
-                        context.Response.OutputStream.Write(data, 0, data.Length);
+                        try
+                        {
+                            context.Response.OutputStream.Write(data, 0, data.Length);
+                        }
+                        catch (Exception) when (i_Listener.IsListening)
+                        {
+                            // The client hung up (a cancelled download): serve the next request.
+                            context.Response.Abort();
+                            continue;
+                        }
                     }
                     else
                     {

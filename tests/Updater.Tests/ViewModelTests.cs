@@ -1,8 +1,10 @@
 // Tests of the view models that run without WPF: product edit, access keys, and the main view's search and tab.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Cannoli.v5_0.Base.ViewModels.Simple;
@@ -11,6 +13,7 @@ using GarrolorUpdater.DAL.LightDb;
 using GarrolorUpdater.DAL.Services;
 using GarrolorUpdater.Models;
 using Updater.WPF.Services;
+using Updater.WPF.Utilities;
 using Updater.WPF.Views.KeysView;
 using Updater.WPF.Views.MainView;
 using Updater.WPF.Views.ProductEditWindow;
@@ -32,7 +35,8 @@ namespace Updater.Tests
         internal static async Task<(UpdaterDal, AppPackageCatalog)> LoadCatalog()
         {
             File.WriteAllText(Path.Combine(TestServer.Root, "Catalog_Release.json"), @"{ ""Products"": [ { ""Name"": ""Editor"", ""Packages"": [ { ""Identity"": ""Editor/x64"",
-                ""DisplayName"": ""Editor"", ""Platform"": ""x64"", ""IdentifyingFile"": ""{LocalAppData}/Editor/Editor.txt"", ""Downloads"": [ { ""Version"": ""1.1.0.0"" } ] } ] } ] }");
+                ""DisplayName"": ""Editor"", ""Platform"": ""x64"", ""IdentifyingFile"": ""{LocalAppData}/Editor/Editor.txt"",
+                ""Downloads"": [ { ""Version"": ""1.1.0.0"", ""RemoteLocation"": ""Editor.cmd"", ""LocalFilename"": ""Editor_1.1.0.0.cmd"" } ] } ] } ] }");
             Directory.CreateDirectory(Path.Combine(TestServer.Root, "Packages", "Editor", "x64"));
             File.WriteAllText(Path.Combine(TestServer.Root, "Packages", "Editor", "Package.xml"), "<Package><Vendor>Example</Vendor></Package>");
             File.WriteAllText(Path.Combine(TestServer.Root, "Packages", "Editor", "x64", "Package.xml"),
@@ -84,8 +88,16 @@ namespace Updater.Tests
             var key = CodedHelper.Encrypt("made-up key");
             var keys = new KeysViewModel(null, new MainViewModel());
 
+            var announced = new List<string>();
+            keys.PropertyChanged += (i_Sender, i_Args) =>
+            {
+                if (i_Args.PropertyName == nameof(KeysViewModel.Keys))
+                    announced = keys.Keys.Keys.ToList();
+            };
+
             keys.AddKeyString = key;
             keys.AddKeyCommand.Execute(key);
+            Assert.Equal(new[] { key }, announced);
             keys.AddKeyCommand.Execute(" " + key + " ");
             Assert.Equal("made-up key", keys.Keys.Single(i_X => i_X.Key == key).Value);
             Assert.Empty(keys.AddKeyString);
@@ -97,6 +109,55 @@ namespace Updater.Tests
             Assert.Empty(keys.Keys);
             AccessKeyService.Load();
             Assert.Empty(AccessKeyLocker.AccessKey.AccessKeys);
+        }
+
+        [Fact]
+        public async Task DownloadOfAMissingInstallerEndsInErrorAsNoLongerAvailable()
+        {
+            var (main, package) = await MainViewModelWithCatalog();
+
+            main.DownloadUpdateCommand.Execute(package);
+            await Until(() => package.ErrorStateMessage != null);
+            Assert.Equal((ProductStates.Error, "Update no longer available"), (package.State, package.ErrorStateMessage));
+        }
+
+        [Fact]
+        public async Task CancelledDownloadGetsBackItsStateAndLeavesNoPartialFile()
+        {
+            var (main, package) = await MainViewModelWithCatalog();
+            File.WriteAllBytes(Path.Combine(TestServer.Root, "Editor.cmd"), new byte[4 << 20]);
+            package.DownloadInfo.PropertyChanged += (i_Sender, i_Args) =>
+            {
+                if (i_Args.PropertyName == nameof(DownloadInfo.DownloadBytesReceived))
+                    main.CancelUpdateCommand.Execute(package);
+            };
+
+            var state = package.State;
+            main.DownloadUpdateCommand.Execute(package);
+            await Until(() => package.State != ProductStates.Downloading);
+            File.Delete(Path.Combine(TestServer.Root, "Editor.cmd"));
+            Assert.Equal(state, package.State);
+            Assert.Empty(Directory.GetFiles("".ToDownloadCache(), "*", SearchOption.AllDirectories));
+        }
+
+        /// <summary>
+        /// A main view model as the program builds it, with a real telemetry client, over the catalog of LoadCatalog.
+        /// </summary>
+        private static async Task<(MainViewModel, AppPackage)> MainViewModelWithCatalog()
+        {
+            var (dal, catalog) = await LoadCatalog();
+            var service = NewUpdateService();
+            typeof(UpdateServiceViewModel).GetField("<UpdaterDal>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, dal);
+            return (new MainViewModel(service, null, null, null, new AnalyticTelemetryClient()), catalog.Apps.Single().Packages.Single());
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, for ten seconds at most.
+        /// </summary>
+        private static async Task Until(Func<bool> i_Condition)
+        {
+            for (var i = 0; i < 500 && !i_Condition(); i++)
+                await Task.Delay(20);
         }
 
         [Fact]

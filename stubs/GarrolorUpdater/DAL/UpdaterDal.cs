@@ -113,7 +113,7 @@ namespace GarrolorUpdater.DAL
         /// <summary>
         /// Waits (showing the window) until the package's host process, a process named like the
         /// IdentifyingFile without extension, has exited, and stops if the window was canceled; then
-        /// uninstalls, runs the cached installer and, on exit code 0, marks the package installed.
+        /// uninstalls, runs the cached installer and, on exit code 0, finds again what is installed.
         /// </summary>
         public async Task InstallUpdate(AppPackage i_Package, Func<Task> i_Uninstall, IProcessTerminateWindow i_Window)
         {
@@ -140,9 +140,7 @@ namespace GarrolorUpdater.DAL
             var exitCode = await Run(new ProcessStartInfo(installer) { UseShellExecute = true });
             if (exitCode != 0)
                 throw new InvalidOperationException($"Installer {Path.GetFileName(installer)} exited with code {exitCode}");
-            i_Package.IsInstalled = true;
-            i_Package.Version = i_Package.DownloadInfo.Version;
-            i_Package.State = ProductStates.UpToDate;
+            Evaluate(i_Package);
         }
 
         /// <summary>

@@ -90,16 +90,17 @@ namespace Updater.WPF.Views.KeysView
         }
 
         /// <summary>
-        /// A new dictionary is assigned, not the old one cleared, so the setter raises a change and
-        /// the bound list redraws. A key stored twice would make Add throw.
+        /// A new dictionary is filled and then assigned, not the old one cleared, so the setter raises
+        /// a change and the bound list redraws. A key stored twice would make Add throw.
         /// </summary>
         private void LoadViewModelKeys()
         {
-            Keys = new Dictionary<string, string>();
+            var keys = new Dictionary<string, string>();
             foreach (var key in AccessKeyLocker.AccessKey.AccessKeys)
             {
-                Keys.Add(key, Encryption.Decrypt(key));
+                keys.Add(key, Encryption.Decrypt(key));
             }
+            Keys = keys;
         }
 
         public override void UnLoad()

@@ -1,5 +1,6 @@
 // Stand-in for Cannoli's relay commands (the Cannoli UI framework, which no registry serves).
 using System;
+using System.Windows.Input;
 using Cannoli.v5_0.Interfaces.Commands;
 
 namespace Cannoli.v5_0.Commands
@@ -11,6 +12,7 @@ namespace Cannoli.v5_0.Commands
     {
         private readonly Action _execute;
         private readonly Func<bool> _canExecute;
+        private EventHandler _canExecuteChanged;
 
         public RelayCommand(Action i_Execute, Func<bool> i_CanExecute = null)
         {
@@ -18,13 +20,29 @@ namespace Cannoli.v5_0.Commands
             _canExecute = i_CanExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Raised by RaiseCanExecuteChanged and, as for WPF's own commands, whenever WPF re-queries
+        /// its commands (CommandManager.RequerySuggested).
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                _canExecuteChanged += value;
+                CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                _canExecuteChanged -= value;
+                CommandManager.RequerySuggested -= value;
+            }
+        }
 
         public bool CanExecute(object i_Parameter) => _canExecute?.Invoke() ?? true;
 
         public void Execute(object i_Parameter) => _execute();
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>
@@ -39,12 +57,17 @@ namespace Cannoli.v5_0.Commands
             _execute = i_Execute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Never raised: the command can always run.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
 
         public bool CanExecute(object i_Parameter) => true;
 
         public void Execute(object i_Parameter) => _execute(i_Parameter == null ? default(T) : (T)i_Parameter);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

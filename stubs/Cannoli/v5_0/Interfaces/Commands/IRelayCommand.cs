@@ -5,11 +5,9 @@ namespace Cannoli.v5_0.Interfaces.Commands
 {
     public interface IRelayCommand : ICommand
     {
-        void RaiseCanExecuteChanged();
     }
 
     public interface IRelayCommand<T> : ICommand
     {
-        void RaiseCanExecuteChanged();
     }
 }
