@@ -137,13 +137,14 @@ namespace GarrolorUpdater.DAL
                 if (response.StatusCode == HttpStatusCode.NotFound)
                     return new Dictionary<string, PropertyValue>();
                 response.EnsureSuccessStatusCode();
+                var source = EditSource(i_Catalog, i_Name, i_File);
                 return XDocument.Parse(await response.Content.ReadAsStringAsync()).Root.Elements().ToDictionary(i_X => i_X.Name.LocalName, i_X => new PropertyValue
                 {
                     Value = i_X.Value,
                     IsEditable = (bool?)i_X.Attribute("IsEditable") ?? true,
                     Type = Type.GetType((string)i_X.Attribute("Type") ?? "System.String"),
                     HelpText = (string)i_X.Attribute("HelpText"),
-                    Source = EditSource(i_Catalog, i_Name, i_File)
+                    Source = source
                 });
             }
         }
