@@ -12,7 +12,8 @@ namespace Updater.WPF.Views.SettingsView
     public partial class SettingsView : ViewBase
     {
         /// <summary>
-        /// The settings page has no code-behind logic; all behaviour lives in SettingsViewModel.
+        /// The settings page's behaviour lives in SettingsViewModel; the code-behind only hands on the
+        /// proxy password, which WPF cannot bind.
         /// </summary>
         public SettingsView()
         {
@@ -20,5 +21,10 @@ namespace Updater.WPF.Views.SettingsView
         }
 
         public override Type GetViewModelType() => typeof(SettingsViewModel);
+
+        private void PasswordBox_OnPasswordChanged(object i_Sender, RoutedEventArgs i_E)
+        {
+            ((SettingsViewModel)this.DataContext).UpdateService.ProxyConfiguration.Password = this.passwordBox.Password;
+        }
     }
 }
