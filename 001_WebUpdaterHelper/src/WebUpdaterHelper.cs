@@ -29,7 +29,7 @@ namespace WebUpdaterHelper
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        private const string ServerPath = "http://www.updates.example/WebUpdater";
+        private const string ServerPath = "https://www.updates.example/WebUpdater";
         private readonly IMediator _mediator;
         private readonly IBusinessLogic _businessLogic;
         private readonly VersionInfo _versionInfo;
