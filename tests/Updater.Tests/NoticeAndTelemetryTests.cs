@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Cannoli.UniversalSettings;
 using GarrolorUpdater.Models;
@@ -44,16 +45,15 @@ namespace Updater.Tests
         }
 
         [Fact]
-        public void PackageEventAddsItsSixPropertiesToTheCallersOnes()
+        public void ToastOfAKnownPackageLeavesTheNextNewIdAlone()
         {
-            var properties = new Dictionary<string, string> { { "Reason", "test" } };
-            new AnalyticTelemetryClient().TrackEvent("Install", Package, properties);
+            typeof(UpdateNoticiationService).GetField("_appId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Updater.Tests");
+            Settings.Set("ToastIdStart", 7);
+            Settings.Set("Editor.x64", 3);
 
-            Assert.Equal(new Dictionary<string, string>
-            {
-                { "Reason", "test" }, { "Identity", "Editor/x64" }, { "DisplayName", "Editor" }, { "CurrentVersion", "1.0.0.0" },
-                { "NewVersion", "1.1.0.0" }, { "Platform", "x64" }, { "Command", "Install (Editor 1.1.0.0)" }
-            }, properties);
+            // The ids are settled before the icon is drawn, which needs a running WPF application.
+            Assert.ThrowsAny<Exception>(() => UpdateNoticiationService.CreateToast(Package));
+            Assert.Equal((7, 3), (Settings.Get("ToastIdStart", 0), Settings.Get("Editor.x64", 0)));
         }
 
         [Fact]
@@ -72,19 +72,25 @@ namespace Updater.Tests
         }
 
         [Fact]
-        public void TrackedItemsReachTheEndpointUnderTheStoredKey()
+        public void TrackedItemsReachTheEndpointUnderTheStoredKeyAndPackageEventsLeaveTheCallersPropertiesReusable()
         {
             var key = Guid.NewGuid().ToString();
             Settings.Set("AIKey", CodedHelper.Encrypt(key));
             var client = new AnalyticTelemetryClient();
             TelemetryConfiguration.Active.TelemetryChannel.EndpointAddress = "http://127.0.0.1:8765/track";
             TestServer.Start();
+            var properties = new Dictionary<string, string> { { "Reason", "test" }, { "Identity", "caller's" } };
 
             client.TrackEvent("Refresh catalog", null, null);
+            client.TrackEvent("Install", Package, properties);
+            client.TrackEvent("Update", Package, properties);
             client.Flush();
+            Assert.Equal(new Dictionary<string, string> { { "Reason", "test" }, { "Identity", "caller's" } }, properties);
             lock (TestServer.Requests)
             {
                 Assert.Contains(TestServer.Requests, i_X => i_X.StartsWith("POST /track ") && i_X.Contains("Refresh catalog") && i_X.Contains(key));
+                Assert.Contains(TestServer.Requests, i_X => i_X.Contains("\"Reason\":\"test\"") && i_X.Contains("\"Identity\":\"Editor/x64\"") &&
+                    i_X.Contains("\"CurrentVersion\":\"1.0.0.0\"") && i_X.Contains("\"Command\":\"Update (Editor 1.1.0.0)\""));
             }
         }
 

@@ -86,7 +86,7 @@ namespace Updater.Tests
         public void AddedKeyIsShownDecryptedAndPersistsUntilRemoved()
         {
             var key = CodedHelper.Encrypt("made-up key");
-            var keys = new KeysViewModel(null, new MainViewModel());
+            var keys = new KeysViewModel(null, new MainViewModel(null, null, null, null, null));
 
             var announced = new List<string>();
             keys.PropertyChanged += (i_Sender, i_Args) =>
@@ -138,6 +138,16 @@ namespace Updater.Tests
             File.Delete(Path.Combine(TestServer.Root, "Editor.cmd"));
             Assert.Equal(state, package.State);
             Assert.Empty(Directory.GetFiles("".ToDownloadCache(), "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public async Task StoredUninstallCommandServesAPackageWhoseParentLeftTheCatalog()
+        {
+            var (main, _) = await MainViewModelWithCatalog();
+            var package = new AppPackage { Identity = "Gone/x64", Version = new Version(1, 0, 0, 0), DownloadInfo = new DownloadInfo { ParentGuid = Guid.NewGuid() } };
+            Cannoli.UniversalSettings.Settings.Set("UninstallCommands", package.ToSettingsKey(), "rm gone");
+
+            Assert.Equal("rm gone", new UninstallService(main.UpdateService).GetUninstallCommand(package));
         }
 
         /// <summary>

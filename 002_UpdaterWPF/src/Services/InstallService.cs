@@ -81,8 +81,9 @@ namespace Updater.WPF.Services
                             });
 
                             // The new version's remove command is stored under the package key so
-                            // a later run can find it.
-                            if (workPackage.DownloadInfo.LocalUninstallCommand.IsNotNullOrEmpty())
+                            // a later run can find it, once that version is the installed one: a
+                            // failed or canceled install keeps the old version's command.
+                            if (workPackage.Version == workPackage.DownloadInfo.Version && workPackage.DownloadInfo.LocalUninstallCommand.IsNotNullOrEmpty())
                             {
                                 Settings.Set("UninstallCommands", workPackage.ToSettingsKey(), workPackage.DownloadInfo.LocalUninstallCommand);
                                 Settings.Save();

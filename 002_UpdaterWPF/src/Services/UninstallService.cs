@@ -25,9 +25,9 @@ namespace Updater.WPF.Services
         {
             try
             {
-                // First() throws when no node matches the guid; that case goes to the catch and
-                // returns null, not an empty string.
-                var node = _updateService.UpdaterDal.CatalogManager.UpdateManger.FindByGuid(i_Package.DownloadInfo.ParentGuid).First();
+                // With no node for the guid (the parent left the catalog), the stored setting is
+                // used.
+                var node = _updateService.UpdaterDal.CatalogManager.UpdateManger.FindByGuid(i_Package.DownloadInfo.ParentGuid).FirstOrDefault();
                 var downloadInfo = node?.MetaData.DownloadInfos.FirstOrDefault(i_X => i_X.Version == i_Package.Version);
 
                 // Catalog metadata for the installed version is used first, then the stored

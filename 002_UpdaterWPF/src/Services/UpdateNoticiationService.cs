@@ -64,9 +64,11 @@ namespace Updater.WPF.Services
             }
             else
             {
+                // Only a newly issued id moves the counter; a known package's stored id is lower.
                 // The counter goes back to 0 when it reaches Int32.MaxValue, so the next +1 does
                 // not overflow.
-                Settings.Set("ToastIdStart", packageId == Int32.MaxValue ? 0 : packageId);
+                if (packageId == Settings.Get("ToastIdStart", 0) + 1)
+                    Settings.Set("ToastIdStart", packageId == Int32.MaxValue ? 0 : packageId);
                 Settings.Set(i_AppPackage.Identity.Replace("/", "."), packageId);
                 Settings.Save();
             }
@@ -159,8 +161,8 @@ namespace Updater.WPF.Services
 
         static void ConvertToJpeg(UIElement i_UiElement, string i_IconFilename, double i_Resolution)
         {
-            // The JPEG bytes are carried as text in the system default encoding, and the same
-            // encoding writes them back, so the write must always match CreateJpeg.
+            // The JPEG bytes are carried as Latin-1 text, which maps each byte to one character
+            // and back unchanged; the write must always use the same encoding as CreateJpeg.
             var jpegString = CreateJpeg(ConvertToBitmap(i_UiElement, i_Resolution));
 
             if (i_IconFilename != null)
@@ -172,7 +174,7 @@ namespace Updater.WPF.Services
 
                     using (var fileStream = File.Create(i_IconFilename))
                     {
-                        using (var streamWriter = new StreamWriter(fileStream, Encoding.Default))
+                        using (var streamWriter = new StreamWriter(fileStream, Encoding.GetEncoding(28591)))
                         {
                             streamWriter.Write(jpegString);
                             streamWriter.Close();
@@ -200,7 +202,7 @@ namespace Updater.WPF.Services
                 memoryStream.Seek(0, SeekOrigin.Begin);
 
                 string imageData;
-                using (var streamReader = new StreamReader(memoryStream, Encoding.Default))
+                using (var streamReader = new StreamReader(memoryStream, Encoding.GetEncoding(28591)))
                 {
                     imageData = streamReader.ReadToEnd();
                     streamReader.Close();

@@ -74,8 +74,8 @@ namespace Updater.WPF.Services
             // Each tick checks the socket health and then runs a full refresh.
             _safetyTimer = new System.Threading.Timer(OnHeartbeatRefresh, null, TimeSpan.FromDays(7), TimeSpan.FromDays(7));
 
-            // The mediator payload is typed as string, so this cast only matches if a boxed
-            // WebSocketState is actually delivered.
+            // The message name is typed as string; the payload arrives as object, so the cast
+            // matches the boxed WebSocketState that the socket and Refresh send.
             _mediator.Register<string>("ConnectionStatusUpdate", i_Obj => { if (i_Obj as WebSocketState? == WebSocketState.Open) RefreshNotifications(); });
         }
 
@@ -122,6 +122,9 @@ namespace Updater.WPF.Services
         }
         public async Task Refresh(bool i_FromSocket = false)
         {
+            // Only a refresh that opened the telemetry operation ends it, so an offline or skipped
+            // call does not close the operation of a refresh still loading.
+            var operationStarted = false;
             try
             {
                 IsOffline = !UpdaterDal.HttpService.IsNetworkLikelyAvailable();
@@ -136,6 +139,7 @@ namespace Updater.WPF.Services
                     return;
 
                 _telemetryClient.StartOperation();
+                operationStarted = true;
                 _telemetryClient.TrackEvent("Refresh catalog");
                 AppPackageCatalog appPackageCatalog = null;
                 await _telemetryClient.DependencyOperationAsync(async () =>
@@ -224,7 +228,8 @@ namespace Updater.WPF.Services
             }
             finally
             {
-                _telemetryClient.EndOperation();
+                if (operationStarted)
+                    _telemetryClient.EndOperation();
                 // This is set even when the refresh exits early or fails, so it records what
                 // triggered the last attempt, not the last success.
                 LastCheckedWasFromSocket = i_FromSocket;

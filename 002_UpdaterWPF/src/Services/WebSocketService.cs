@@ -144,6 +144,8 @@ namespace Updater.WPF.Services
             WebSocket.MessageReceivedAction = i_Message => MessageReceivedAction?.Invoke(i_Message);
             WebSocket.ConnectionStatusChangedAction = i_State => _mediator.TriggerColleagues<string>("ConnectionStatusUpdate", i_State);
 
+            // Unhooked first, so a forced reload adds the exit handler once, as CheckHealth does.
+            Application.Current.Exit -= OnExit;
             Application.Current.Exit += OnExit;
         }
 

@@ -98,11 +98,9 @@ namespace Updater.WPF.Utilities {
     /// <param name="i_ApplicationInsightsProperties">Extra Event properties</param>
     /// <param name="i_ApplicationInsightsMeasurements">Extra Event probermance measurements</param>
     public void TrackEvent(string i_Name, AppPackage i_Package, IDictionary<string, string> i_ApplicationInsightsProperties = null, IDictionary<string, double> i_ApplicationInsightsMeasurements = null) {
-      // The caller's dictionary is filled in place. If it already holds any of the six keys below,
-      // Add throws, so reusing one dictionary for a second call fails.
-      if (i_ApplicationInsightsProperties == null) {
-        i_ApplicationInsightsProperties = new Dictionary<string, string>();
-      }
+      // A copy of the caller's dictionary is filled, so the caller's stays unchanged and can be
+      // reused; the six keys below replace any equal key of the caller's.
+      i_ApplicationInsightsProperties = i_ApplicationInsightsProperties == null ? new Dictionary<string, string>() : new Dictionary<string, string>(i_ApplicationInsightsProperties);
 
       // Command combines name, display name and remote version: "Install", "Editor" and "2.1" give
       // "Install (Editor 2.1)". Without download info it becomes "Install (Editor )".
@@ -115,7 +113,7 @@ namespace Updater.WPF.Utilities {
         {"Command", i_Name + " (" + i_Package.DisplayName + " " + i_Package.DownloadInfo?.RemoteVersion + ")"}
       };
 
-      properties.ForEach(i_X => i_ApplicationInsightsProperties.Add(i_X));
+      properties.ForEach(i_X => i_ApplicationInsightsProperties[i_X.Key] = i_X.Value);
 
       Logger.Trace(i_Name);
       _client.TrackEvent(i_Name, i_ApplicationInsightsProperties, i_ApplicationInsightsMeasurements);
@@ -379,10 +377,14 @@ namespace Updater.WPF.Utilities {
       }
       try {
         // Only the Caption of the first row returned is used.
-        var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-        foreach (var os in searcher.Get()) {
-          _os = os["Caption"].ToString();
-          break;
+        using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+        using (var results = searcher.Get()) {
+          foreach (var os in results) {
+            using (os) {
+              _os = os["Caption"].ToString();
+              break;
+            }
+          }
         }
       } catch (Exception e) {
         Logger.Warn(e);

@@ -102,7 +102,8 @@ namespace Updater.WPF.Views.MainView
             get { return Get<bool>(); }
             set
             {
-                Set(value);
+                if (Set(value))
+                    RaiseButtonBusyCheck();
             }
         }
 

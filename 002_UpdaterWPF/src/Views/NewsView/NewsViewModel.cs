@@ -121,15 +121,17 @@ namespace Updater.WPF.Views.NewsView
 				return;
 			}
 
-			// The increment runs before the bounds check. With three headlines the index briefly
-			// reads 3 before wrapping to 0.
-			CurrentArticleIndex++;
+			// The bounds check runs before the index is published, so with three headlines it goes
+			// from 2 straight to 0.
+			var next = CurrentArticleIndex + 1;
 
 			// An empty headline list wraps every tick, keeping the index at 0.
-			if ( CurrentArticleIndex >= _updateService.HeadlineArticles.Count )
+			if ( next >= _updateService.HeadlineArticles.Count )
 			{
-				CurrentArticleIndex = 0;
+				next = 0;
 			}
+
+			CurrentArticleIndex = next;
 		}
 
 		private void OnSetCurrentCommand( object i_Obj )

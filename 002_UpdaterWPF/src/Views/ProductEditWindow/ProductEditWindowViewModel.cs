@@ -201,11 +201,12 @@ namespace Updater.WPF.Views.ProductEditWindow
 							var i           = keyValuePair.Value.Source.ToLower().IndexOf(filename);
 							var n           = editServerPath + "\\" + keyValuePair.Value.Source.Substring(i + filename.Length);
 							var xml         = XDocument.Load(n);
+							// The message gets the old value before it is overwritten.
+							sb.Append($"\r\n\t{keyValuePair.Key}({xml.Root.Element(keyValuePair.Key).Value}) = {keyValuePair.Value.Value}");
 							// Only the root's direct child named after the key is overwritten; the
 							// file is saved straight away, once per property.
 							xml.Root.Element(keyValuePair.Key).Value = keyValuePair.Value.Value;
 							xml.Save(n);
-							sb.Append($"\r\n\t{keyValuePair.Key}({xml.Root.Element(keyValuePair.Key).Value}) = {keyValuePair.Value.Value}");
 						}
 
 						// Other clients are told which sources changed and get the new values.

@@ -32,10 +32,18 @@ namespace Updater.WPF.Views.TerminateHostAppWindow
         private void ButtonBase_OnClick(object i_Sender, RoutedEventArgs i_E)
         {
             Logger.Trace("Sending Kill host application command:" + ProcessToTerminate.ProcessName);
-            ProcessToTerminate.Kill();
-            // Set only after Kill returns; if Kill throws, the flag stays false and closing the
-            // window reports a cancel.
-            ProperClose = true;
+            try
+            {
+                ProcessToTerminate.Kill();
+                // Set only after Kill returns; if Kill throws, the flag stays false and closing the
+                // window reports a cancel.
+                ProperClose = true;
+            }
+            catch (Exception exc)
+            {
+                // The host may have exited on its own already; the installer goes on once it has.
+                Logger.Warn(exc);
+            }
         }
 
         private void TerminateHostAppWindow_OnClosed(object i_Sender, EventArgs i_E)

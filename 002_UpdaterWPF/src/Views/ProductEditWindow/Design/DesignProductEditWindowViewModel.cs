@@ -25,7 +25,7 @@ namespace Updater.WPF.Views.ProductEditWindow.Design
 							{
 								"SampleString", new PropertyValue
 								{
-									Value = "message", IsEditable = true, Type = System.Type.GetType("System.Sring")
+									Value = "message", IsEditable = true, Type = System.Type.GetType("System.String")
 								}
 							},
 							{
@@ -37,7 +37,7 @@ namespace Updater.WPF.Views.ProductEditWindow.Design
 							{
 								"SampleEnum", new PropertyValue
 								{
-									Value = "File", IsEditable = true, Type = System.Type.GetType("GarrolorUpdater.Models.Enums.VersionLocationTypes")
+									Value = "File", IsEditable = true, Type = System.Type.GetType("GarrolorUpdater.Models.Enums.VersionLocationTypes, GarrolorUpdater")
 								}
 							}
 						}
