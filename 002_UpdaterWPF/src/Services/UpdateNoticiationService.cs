@@ -45,7 +45,8 @@ namespace Updater.WPF.Services
 
             // Each package identity keeps a stable toast id. A new identity gets the last issued
             // id plus one, so with ToastIdStart at 4 a new package gets 5.
-            int packageId = Settings.Get(i_AppPackage.Identity.Replace("/", "."), Settings.Get("ToastIdStart", 0) + 1);
+            int nextId = Settings.Get("ToastIdStart", 0) + 1;
+            int packageId = Settings.Get(i_AppPackage.Identity.Replace("/", "."), nextId);
 
             // An id that is already known replaces its old toast, so each package shows only one
             // toast.
@@ -67,7 +68,7 @@ namespace Updater.WPF.Services
                 // Only a newly issued id moves the counter; a known package's stored id is lower.
                 // The counter goes back to 0 when it reaches Int32.MaxValue, so the next +1 does
                 // not overflow.
-                if (packageId == Settings.Get("ToastIdStart", 0) + 1)
+                if (packageId == nextId)
                     Settings.Set("ToastIdStart", packageId == Int32.MaxValue ? 0 : packageId);
                 Settings.Set(i_AppPackage.Identity.Replace("/", "."), packageId);
                 Settings.Save();
