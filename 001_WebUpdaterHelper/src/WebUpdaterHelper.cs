@@ -81,8 +81,7 @@ namespace WebUpdaterHelper
             }
             catch (Exception ex)
             {
-                string err = "WebUpdater.IsUpdateAvailable threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdater.IsUpdateAvailable threw error: " + ex.Message);
             }
 
             return result;
@@ -98,8 +97,7 @@ namespace WebUpdaterHelper
             }
             catch (Exception ex)
             {
-                string err = "WebUpdater.GetDownloadInfo threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdater.GetDownloadInfo threw error: " + ex.Message);
             }
 
             return result;
@@ -118,8 +116,7 @@ namespace WebUpdaterHelper
             }
             catch (Exception ex)
             {
-                string err = "WebUpdater.DownloadLatestUpdate threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdater.DownloadLatestUpdate threw error: " + ex.Message);
             }
         }
 
@@ -129,17 +126,16 @@ namespace WebUpdaterHelper
 
             try
             {
-                var temp = WebUpdater.DownloadLatestUpdate(new UpdateObject()
+                WebUpdater.DownloadLatestUpdate(new UpdateObject()
                 {
                     Name = _licenseConfiguratorReleasePath,
                     CurrentVersion = new Version(_businessLogic.GetBuildVersionRaw()),
                     Settings = new CoreSettings { Server = ServerPath }
-                }).Result;
+                }).Wait();
             }
             catch (Exception ex)
             {
-                string err = "WebUpdater.DownloadLatestUpdate threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdater.DownloadLatestUpdate threw error: " + ex.Message);
             }
 
             IsDownloading = false;
@@ -156,8 +152,7 @@ namespace WebUpdaterHelper
             }
             catch (Exception ex)
             {
-                string err = "WebUpdaterHelper.IsUpdateDownloaded threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdaterHelper.IsUpdateDownloaded threw error: " + ex.Message);
             }
 
             return downloadPath;
@@ -178,8 +173,7 @@ namespace WebUpdaterHelper
             }
             catch (Exception ex)
             {
-                string err = "WebUpdaterHelper.IsUpdateDownloaded threw error: " + ex.Message;
-                Logger.Error(err);
+                Logger.Error("WebUpdaterHelper.IsUpdateDownloaded threw error: " + ex.Message);
             }
 
             return result;
