@@ -93,7 +93,7 @@ namespace Updater.WPF.Services
                     var logNode = true;
                     foreach (var node in nodes)
                     {
-                        var nav = (HtmlNodeNavigator) node.CreateNavigator();
+                        var nav = node.CreateNavigator();
                         if (logNode)
                         {
                             logNode = false;

@@ -378,7 +378,7 @@ namespace Updater.WPF.Views.MainView
         {
             if (i_Package is DownloadInfo)
             {
-                var vm = (((FrameworkElement)Application.Current.Windows.OfType<OtherVersionsWindow.OtherVersionsWindow>().First()).DataContext as OtherVersionsWindowViewModel);
+                var vm = Application.Current.Windows.OfType<OtherVersionsWindow.OtherVersionsWindow>().First().DataContext as OtherVersionsWindowViewModel;
                 var package = new AppPackage();
                 vm.Selected.CopyPropertiesTo(package);
                 package.DownloadInfo = i_Package as DownloadInfo;
