@@ -39,23 +39,23 @@ namespace Updater.WPF.Services
             Mediator.Register<string>("ConnectionStatusUpdate", OnStatusUpdate);
         }
 
-		static void OnNotificationAdded(object i_Obj)
+		static void OnNotificationAdded(object i_Count)
 		{
 			if (_notifyIcon == null)
 				return;
 
 			// The message object is cast to int?, so a payload that is not an int or null throws
 			// here.
-			_notifyIcon.Icon = GraphicsService.DrawNumber((int?)i_Obj);
+			_notifyIcon.Icon = GraphicsService.DrawNumber((int?)i_Count);
 		}
 
-		static void OnStatusUpdate(object i_Obj)
+		static void OnStatusUpdate(object i_State)
 		{
 			if (_notifyIcon == null) return;
 
 		    // A payload that is not a WebSocketState becomes the default enum value and is handled
 		    // by the switch like any other state.
-		    var state = (i_Obj as WebSocketState?).GetValueOrDefault();
+		    var state = (i_State as WebSocketState?).GetValueOrDefault();
 
             switch (state)
             {

@@ -76,7 +76,7 @@ namespace Updater.WPF.Services
 
             // The message name is typed as string; the payload arrives as object, so the cast
             // matches the boxed WebSocketState that the socket and Refresh send.
-            _mediator.Register<string>("ConnectionStatusUpdate", i_Obj => { if (i_Obj as WebSocketState? == WebSocketState.Open) RefreshNotifications(); });
+            _mediator.Register<string>("ConnectionStatusUpdate", i_State => { if (i_State as WebSocketState? == WebSocketState.Open) RefreshNotifications(); });
         }
 
         private async void OnHeartbeatRefresh(object i_State)

@@ -55,9 +55,9 @@ namespace Updater.WPF.Views.MainView
         /// Release notes that parse as a URL open in the browser and the expander state is left
         /// untouched; any other text is shown inline by toggling the expander.
         /// </summary>
-        private void DoToggleWhatsNew(AppPackage i_Obj)
+        private void DoToggleWhatsNew(AppPackage i_Package)
         {
-            var url = i_Obj.DownloadInfo.RemoteReleaseNotes;
+            var url = i_Package.DownloadInfo.RemoteReleaseNotes;
 
             if (url.IsUrl())
             {
@@ -65,7 +65,7 @@ namespace Updater.WPF.Views.MainView
                 return;
             }
 
-            i_Obj.IsWhatsNewExpanded = !i_Obj.IsWhatsNewExpanded;
+            i_Package.IsWhatsNewExpanded = !i_Package.IsWhatsNewExpanded;
         }
 
         /// <summary>
@@ -235,22 +235,22 @@ namespace Updater.WPF.Views.MainView
             Process.Start(url);
         }
 
-        private void OnLaunchUrlCommand(string i_Obj)
+        private void OnLaunchUrlCommand(string i_Link)
         {
-            if (i_Obj == null)
+            if (i_Link == null)
             {
                 return;
             }
 
-            if (i_Obj.Equals("::LocalizedSupport::"))
+            if (i_Link.Equals("::LocalizedSupport::"))
             {
                 // The English default opens the support site root. Other languages get a URL with
                 // a culture token that DeTokenize replaces below.
-                i_Obj = Settings.Get("Language", "en").Equals("en", StringComparison.InvariantCultureIgnoreCase) ? "https://support.vendor.example/s/" : "https://www.vendor.example/{Culture.LongName}/service-and-support";
+                i_Link = Settings.Get("Language", "en").Equals("en", StringComparison.InvariantCultureIgnoreCase) ? "https://support.vendor.example/s/" : "https://www.vendor.example/{Culture.LongName}/service-and-support";
             }
 
             // Tokens are resolved before validation, so the IsUrl check runs on the final address.
-            var url= i_Obj.DeTokenize();
+            var url= i_Link.DeTokenize();
             if (!url.IsUrl())
                 return;
             _telemetryClient.TrackRequest("Launching Url (" + url + ")", DateTimeOffset.UtcNow, TimeSpan.Zero);

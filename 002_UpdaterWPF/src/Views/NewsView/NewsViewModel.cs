@@ -134,23 +134,23 @@ namespace Updater.WPF.Views.NewsView
 			CurrentArticleIndex = next;
 		}
 
-		private void OnSetCurrentCommand( object i_Obj )
+		private void OnSetCurrentCommand( object i_Index )
 		{
 			// Convert.ToInt32 throws on a non-numeric string and returns 0 for null.
-			CurrentArticleIndex = Convert.ToInt32( i_Obj );
+			CurrentArticleIndex = Convert.ToInt32( i_Index );
 		}
 
 		public NewsViewModel() { }
 
-		private void OnLaunchUrlCommand( string obj )
+		private void OnLaunchUrlCommand( string i_Url )
 		{
 			// Only strings that pass IsUrl are started, so arbitrary commands never reach
 			// Process.Start here.
-			if ( obj != null && obj.IsUrl() )
+			if ( i_Url != null && i_Url.IsUrl() )
 			{
-				_telemetryClient.TrackRequest( "Launching Url (" + obj + ")", DateTimeOffset.UtcNow, TimeSpan.Zero );
+				_telemetryClient.TrackRequest( "Launching Url (" + i_Url + ")", DateTimeOffset.UtcNow, TimeSpan.Zero );
 
-				Process.Start( obj );
+				Process.Start( i_Url );
 			}
 		}
 

@@ -57,12 +57,12 @@ namespace Updater.WPF.Views.OtherVersionsWindow
 			}
 		}
 
-		private void DoShowWhatsNew(string i_Obj)
+		private void DoShowWhatsNew(string i_ReleaseNotes)
 		{
 			// Only text that IsUrl accepts is handed to the shell; anything else is ignored.
-			if (i_Obj.IsUrl())
+			if (i_ReleaseNotes.IsUrl())
 			{
-				System.Diagnostics.Process.Start(i_Obj);
+				System.Diagnostics.Process.Start(i_ReleaseNotes);
 			}
 		}
 
@@ -86,23 +86,23 @@ namespace Updater.WPF.Views.OtherVersionsWindow
 		/// Swaps the chosen download into the selected package, then closes with a true result so
 		/// the caller installs that version.
 		/// </summary>
-		private void DoInstallAlternateVersionCommand(DownloadInfo i_Obj)
+		private void DoInstallAlternateVersionCommand(DownloadInfo i_DownloadInfo)
 		{
-			Selected.DownloadInfo			= i_Obj;
+			Selected.DownloadInfo			= i_DownloadInfo;
 			DoCloseCommand(Selected);
 		}
 
-		private void DoShowOtherDownloadsCommand(AppPackage i_Obj)
+		private void DoShowOtherDownloadsCommand(AppPackage i_Package)
 		{
-			Selected							= i_Obj;
+			Selected							= i_Package;
 			// True only when every alternate download is a baseline, and also true when there are
 			// none.
 			AreAllBaseline						= !Selected.OtherDownloads.Any(x=> !x.IsaBaseLine);
 		}
 
-		private void DoCloseCommand(AppPackage i_Obj)
+		private void DoCloseCommand(AppPackage i_Package)
 		{
-			Selected						= i_Obj;
+			Selected						= i_Package;
 			WindowService.CloseWindowWithResult(typeof(OtherVersionsWindow), true);
 		}
 
