@@ -164,7 +164,7 @@ namespace Updater.WPF.Services
             {
                 // Shape of the outer message. Each order carries its DownloadInfo as a JSON string
                 // that needs a second parse.
-                var anonInstructionArray = new
+                var anonInstructionPacket = new
                 {
                     Identity = "",
                     Orders = new[]
@@ -177,8 +177,8 @@ namespace Updater.WPF.Services
                     }
                 };
 
-                var instrunctionArray = JsonConvert.DeserializeAnonymousType(i_Message, anonInstructionArray);
-                foreach (var instruction in instrunctionArray.Orders)
+                var instructionPacket = JsonConvert.DeserializeAnonymousType(i_Message, anonInstructionPacket);
+                foreach (var instruction in instructionPacket.Orders)
                 {
                     var anonInfo = new
                     {

@@ -180,7 +180,7 @@ namespace Updater.WPF.Utilities {
       var additionalAppInsightsKey = i_Package.TryGetProperty("ApplicationInsightsKey", string.Empty);
 
       if (additionalAppInsightsKey.IsNotNullOrEmpty()) {
-        var request1 = new RequestTelemetry {
+        var packageRequest = new RequestTelemetry {
           Name = i_Name + " - " + i_Package.DisplayName,
           Timestamp = i_StartTime ?? DateTimeOffset.UtcNow,
           Duration = i_Duration ?? TimeSpan.FromSeconds(1),
@@ -188,11 +188,11 @@ namespace Updater.WPF.Utilities {
           Success = true,
         };
 
-        request1.Context.InstrumentationKey = additionalAppInsightsKey;
-        request1.Context.Operation.Id = Guid.NewGuid().ToString();
-        request1.Context.Operation.ParentId = _longOperationId ?? Guid.NewGuid().ToString();
+        packageRequest.Context.InstrumentationKey = additionalAppInsightsKey;
+        packageRequest.Context.Operation.Id = Guid.NewGuid().ToString();
+        packageRequest.Context.Operation.ParentId = _longOperationId ?? Guid.NewGuid().ToString();
 
-        _client.TrackRequest(request1);
+        _client.TrackRequest(packageRequest);
       }
     }
 
@@ -326,7 +326,7 @@ namespace Updater.WPF.Utilities {
         var additionalAppInsightsKey = i_Package?.TryGetProperty("ApplicationInsightsKey", string.Empty);
 
         if (additionalAppInsightsKey.IsNotNullOrEmpty()) {
-          var request1 = new RequestTelemetry {
+          var packageRequest = new RequestTelemetry {
             Name = i_Name + " - " + i_Package.DisplayName,
             Timestamp = longRunningOpperation.Telemetry.Timestamp,
             Duration = longRunningOpperation.Telemetry.Duration,
@@ -334,11 +334,11 @@ namespace Updater.WPF.Utilities {
             Success = true,
           };
 
-          request1.Context.InstrumentationKey = additionalAppInsightsKey;
-          request1.Context.Operation.Id = Guid.NewGuid().ToString();
-          request1.Context.Operation.ParentId = _longOperationId ?? Guid.NewGuid().ToString();
-          packageProperties.ForEach(i_X => request1.Properties.Add(i_X));
-          _client.TrackRequest(request1);
+          packageRequest.Context.InstrumentationKey = additionalAppInsightsKey;
+          packageRequest.Context.Operation.Id = Guid.NewGuid().ToString();
+          packageRequest.Context.Operation.ParentId = _longOperationId ?? Guid.NewGuid().ToString();
+          packageProperties.ForEach(i_X => packageRequest.Properties.Add(i_X));
+          _client.TrackRequest(packageRequest);
         }
       }
     }

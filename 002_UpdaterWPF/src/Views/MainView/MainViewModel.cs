@@ -293,11 +293,11 @@ namespace Updater.WPF.Views.MainView
         /// substring of the name. Available-update counts are recomputed to cover only visible
         /// products.
         /// </summary>
-        private void OnUpdateSearch(string i_Str)
+        private void OnUpdateSearch(string i_SearchText)
         {
             foreach (var product in UpdateService.AllAppsCollections)
             {
-                if (i_Str.IsNullOrEmpty() || product.Name.ToLower().Contains(i_Str.ToLower()))
+                if (i_SearchText.IsNullOrEmpty() || product.Name.ToLower().Contains(i_SearchText.ToLower()))
                     product.IsFiltered = false;
                 else
                     product.IsFiltered = true;
@@ -482,8 +482,8 @@ namespace Updater.WPF.Views.MainView
         private bool IsRunAsAdmin()
         {
             var id = System.Security.Principal.WindowsIdentity.GetCurrent();
-            var p = new System.Security.Principal.WindowsPrincipal(id);
-            return p.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+            var principal = new System.Security.Principal.WindowsPrincipal(id);
+            return principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
         }
 
         public override void Load()

@@ -56,26 +56,26 @@ namespace Updater.WPF.Views.ProductEditWindow
 		private void GetProperties(AppPackage i_Value)
 		{
 			Properties = new Dictionary<string, PropertValueViewModel>();
-			foreach (var p in i_Value.DbNode.GetProperties(i_Value.DownloadInfo))
+			foreach (var property in i_Value.DbNode.GetProperties(i_Value.DownloadInfo))
 			{
-				var t = new PropertValueViewModel()
+				var propertyValue = new PropertValueViewModel()
 				{
-					IsEditable     = p.Value.IsEditable ?? true,
-					Source         = p.Value.Source,
-					Type           = p.Value.Type,
-					Value          = p.Value.Value,
-					HelpText       = p.Value.HelpText,
+					IsEditable     = property.Value.IsEditable ?? true,
+					Source         = property.Value.Source,
+					Type           = property.Value.Type,
+					Value          = property.Value.Value,
+					HelpText       = property.Value.HelpText,
 					IsModified     = false
 				};
 				// Location choices are only offered when the package has download info to look
 				// them up from.
 				if (i_Value.DownloadInfo != null)
 				{
-					t.PropertyLocations = i_Value.DbNode.GetPropertyLocations(i_Value.DownloadInfo);
-					t.SelectedPropertyLocation = t.Source;
+					propertyValue.PropertyLocations = i_Value.DbNode.GetPropertyLocations(i_Value.DownloadInfo);
+					propertyValue.SelectedPropertyLocation = propertyValue.Source;
 				}
 
-				Properties.Add(p.Key, t);
+				Properties.Add(property.Key, propertyValue);
 			}
 
 			// The first property's source fixes the server folder: everything before the product
@@ -167,7 +167,7 @@ namespace Updater.WPF.Views.ProductEditWindow
 		/// </summary>
 		private async void OnSave()
 		{
-			var mbs             = new MessageBoxService();
+			var messageBox      = new MessageBoxService();
 
 			var count           = Properties.Values.Count(i_X => i_X.IsModified);
 			if (count == 0)
@@ -176,7 +176,7 @@ namespace Updater.WPF.Views.ProductEditWindow
 				return;
 			}
 
-			var result          = mbs.ShowOkCancel($"Do you want to save these ({count}) changes?", null, DialogIcons.Question);
+			var result          = messageBox.ShowOkCancel($"Do you want to save these ({count}) changes?", null, DialogIcons.Question);
 			if (result == DialogResults.Ok)
 			{
 				var editServerPath	= ConfigurationManager.AppSettings["EditServer"];
@@ -196,17 +196,17 @@ namespace Updater.WPF.Views.ProductEditWindow
 							// The last path segment of the edit server, backslash included, is
 							// matched case-insensitively inside each source to rebase it onto the
 							// edit server path.
-							var filename    = editServerPath.Substring(editServerPath.LastIndexOf("\\")).ToLower();
+							var editFolder  = editServerPath.Substring(editServerPath.LastIndexOf("\\")).ToLower();
 
-							var i           = keyValuePair.Value.Source.ToLower().IndexOf(filename);
-							var n           = editServerPath + "\\" + keyValuePair.Value.Source.Substring(i + filename.Length);
-							var xml         = XDocument.Load(n);
+							var i           = keyValuePair.Value.Source.ToLower().IndexOf(editFolder);
+							var path        = editServerPath + "\\" + keyValuePair.Value.Source.Substring(i + editFolder.Length);
+							var xml         = XDocument.Load(path);
 							// The message gets the old value before it is overwritten.
 							sb.Append($"\r\n\t{keyValuePair.Key}({xml.Root.Element(keyValuePair.Key).Value}) = {keyValuePair.Value.Value}");
 							// Only the root's direct child named after the key is overwritten; the
 							// file is saved straight away, once per property.
 							xml.Root.Element(keyValuePair.Key).Value = keyValuePair.Value.Value;
-							xml.Save(n);
+							xml.Save(path);
 						}
 
 						// Other clients are told which sources changed and get the new values.

@@ -141,9 +141,9 @@ namespace Updater.WPF.Views.SettingsView
                 // the binding update finishes before the dialog opens.
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var r = new MessageBoxService().ShowYesNo(Resources.SettingsViewModel_SelectedLanguage_Do_you_want_to_switch_languages_, SelectedLanguage.CultureInfo.DisplayName,
+                    var answer = new MessageBoxService().ShowYesNo(Resources.SettingsViewModel_SelectedLanguage_Do_you_want_to_switch_languages_, SelectedLanguage.CultureInfo.DisplayName,
                         DialogIcons.Question);
-                    if (r == DialogResults.Yes)
+                    if (answer == DialogResults.Yes)
                     {
                         Settings.Set(nameof(Language), SelectedLanguage.Code);
                         Settings.Save();

@@ -14,56 +14,56 @@ namespace Updater.WPF.Views.ProductEditWindow.Models
 		/// </summary>
 		public override DataTemplate SelectTemplate(object i_Item, DependencyObject i_Container)
 		{
-			DataTemplate returnCode = null;
+			DataTemplate template = null;
 			if (i_Container is FrameworkElement element)
 			{
 				if (i_Item is PropertValueViewModel p)
 				{
 					// The default is set first so a type missing from the table still gets an
 					// editor.
-					returnCode = element.FindResource("StringProperty") as DataTemplate;
-					var temp = new Dictionary<Type, Action>
+					template = element.FindResource("StringProperty") as DataTemplate;
+					var templateSetters = new Dictionary<Type, Action>
 					{
 						{
 							typeof(string), () =>
 							{
-								returnCode = element.FindResource("StringProperty") as DataTemplate;
+								template = element.FindResource("StringProperty") as DataTemplate;
 							}
 						},
 						{
 							typeof(int), () =>
 							{
-								returnCode = element.FindResource("IntProperty") as DataTemplate;
+								template = element.FindResource("IntProperty") as DataTemplate;
 							}
 						},
 						{
 							typeof(bool), () =>
 							{
-								returnCode = element.FindResource("BooleanProperty") as DataTemplate;
+								template = element.FindResource("BooleanProperty") as DataTemplate;
 							}
 						},
 						{
 							typeof(VersionLocationTypes), () =>
 							{
-								returnCode = element.FindResource("EnumProperty") as DataTemplate;
+								template = element.FindResource("EnumProperty") as DataTemplate;
 							}
 						},
 						{
 							typeof(ViewScopes), () =>
 							{
-								returnCode = element.FindResource("EnumProperty") as DataTemplate;
+								template = element.FindResource("EnumProperty") as DataTemplate;
 							}
 						}
 					};
 
-					if (p.Type != null && temp.ContainsKey(p.Type))
+					if (p.Type != null && templateSetters.ContainsKey(p.Type))
 					{
-						temp[p.Type].Invoke();
+						templateSetters[p.Type].Invoke();
 					}
 				}
 			}
 
-			return returnCode;
+			return template;
 		}
 	}
 }
